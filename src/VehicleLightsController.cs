@@ -182,7 +182,7 @@ public class VehicleLightsController :  MonoBehaviour, IVehicleLightsController,
         {
             if (rotatingLightsContainer[i].IsNull())
             {
-                Debug.LogWarning("Rotary container is missing: " + rotatingLightsContainer[i].name);
+                Debug.LogWarning("Rotary container is missing: " + i);
                 continue;
             }
 

@@ -1,0 +1,7 @@
+using System.Collections.Generic;
+using UnityEngine;
+
+public class SelectionRotatingLightContainerDescriptor : MonoBehaviour
+{
+    public List<Transform> selectionRotatingLightContainers;
+}

@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public class VehicleMeshDescriptor : MonoBehaviour
+{
+    public SkinnedMeshRenderer mainSkinnedMesh;
+}
