@@ -54,8 +54,7 @@ public class VehicleLight
         bool on = true;
         while (true)
         {
-            SetLights(on);
-            SetShader(on);
+            Switch(on);
             yield return blinkTime;
             on = !on;
         }
@@ -64,18 +63,19 @@ public class VehicleLight
     // The headlight flash: on at once, back to the current status after BurstTime.
     public void Burst()
     {
-        SetLights(true);
-        SetShader(true);
-        DOVirtual.DelayedCall(BurstTime, () =>
-        {
-            SetLights();
-            SetShader();
-        });
+        Switch(true);
+        DOVirtual.DelayedCall(BurstTime, () => Switch(CurrentStatus));
     }
 
     public void SetEnable(bool isEnabled)
     {
         this.isEnabled = isEnabled;
+    }
+
+    private void Switch(bool on)
+    {
+        SetLights(on);
+        SetShader(on);
     }
 
     private void SetLights(bool on)

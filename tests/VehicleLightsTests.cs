@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using UnityEngine;
 using VehicleDynamics;
@@ -12,6 +13,9 @@ public class VehicleLightsTests
 
     private VehicleLightsDescriptor Truck => host.VehicleFactoryService.MotorVehicleFactory.LightsPrefab;
     private VehicleLightsDescriptor Trailer => host.VehicleFactoryService.TrailerFactories[0].LightsPrefab;
+
+    private List<Transform> Containers => host.Animator
+        .GetComponent<SelectionRotatingLightContainerDescriptor>().selectionRotatingLightContainers;
 
     // Starts with the ignition on, past the flash that the start sets off.
     private void StartWithIgnition()
@@ -149,8 +153,7 @@ public class VehicleLightsTests
     public void TheBeaconHangsInItsContainerAndRotatesWithItsSwitchAndOnSpawnWithItsLight()
     {
         host.Start();
-        Transform beacon = host.Animator.GetComponent<SelectionRotatingLightContainerDescriptor>()
-            .selectionRotatingLightContainers[0];
+        Transform beacon = Containers[0];
         Assert.Same(beacon, Truck.rotatingLights[0].transform.parent);
         Press(248);
         Assert.True(host.Animator.GetBool("Rotate"));
@@ -167,12 +170,10 @@ public class VehicleLightsTests
     [InlineData(false)]
     public void AMissingOrMiscountedBeaconContainerIsWarnedAbout(bool missing)
     {
-        var containers = host.Animator.GetComponent<SelectionRotatingLightContainerDescriptor>()
-            .selectionRotatingLightContainers;
         if (missing)
-            containers[0] = null;
+            Containers[0] = null;
         else
-            containers.Add(new GameObject("Second beacon").transform);
+            Containers.Add(new GameObject("Second beacon").transform);
         StringWriter console = new StringWriter();
         Console.SetOut(console);
         host.Start();
