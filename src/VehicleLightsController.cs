@@ -32,7 +32,7 @@ public class VehicleLightsController :  MonoBehaviour, IVehicleLightsController,
         public static LightID Brake = new LightID(0);
         public static LightID RearGear = new LightID(53);
         public static LightID Emergency = new LightID(247);
-        public static LightID Rotary = new LightID(248);
+        public static LightID Rotary = new LightID(RotaryActionName);
         public static LightID LightBurst = new LightID(267);
         public static LightID FrontWorkLight = new LightID(274);
         public static LightID BackWorkLight = new LightID(274);
